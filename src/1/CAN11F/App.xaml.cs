@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace GARVETOR
+{
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace GARVETOR
+{
+    interface IMainWindow
+    {
+        void InitializeComponent();
+    }
+}
