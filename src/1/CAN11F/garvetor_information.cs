@@ -233,7 +233,7 @@ namespace GARVETOR
             }
         }
 
-        public static void setCallback(Object callback, Object obj)
+        public static void setCallback(SocketCallback callback, Object obj)
         {
             _func = (SocketCallback)callback;
             _obj = obj;
@@ -368,7 +368,7 @@ namespace GARVETOR
                         }
                         if (reg == 0x10)
                         {
-                            if (_ver.Substring(0, 5).Equals("VCTRL") || _ver.Substring(0,4).Equals("GARVETOR"))
+                            if (_ver.Substring(0, 5).Equals("VCTRL") || _ver.Substring(0,4).Equals("GARV"))
                             {
                                 int iVer = 0;
                                 devInfo = _ver ?? "";
