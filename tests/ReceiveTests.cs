@@ -23,33 +23,20 @@ namespace GARVETOR.Tests
             }
         }
 
-        [Fact]
-        public void Device_info_of_a_GARV_drive_sets_its_type_current_and_version()
+        [Theory]
+        [InlineData("GARV-3D-045-V1.1.015", 0, ProgramType.STEP, 0, 4.5f, CurrentType._25A_)]
+        [InlineData("VCTRL-2DN-025-V1.1.015", 1, ProgramType.BLDC, 1, 2.5f, CurrentType._2A5_)]
+        public void Device_info_sets_control_type_nmos_current_and_version(string text, int ctrl, ProgramType type, int nmos, float curMax, CurrentType mcs)
         {
-            FeedDeviceInfo(1, "GARV-3D-045-V1.1.015");
-            garvetor_information info = garvetor_information.get_info(1);
-
-            Assert.Equal("GARV-3D-045-V1.1.015", info.devInfo);
-            Assert.Equal(0, info.v_ctrl);
-            Assert.Equal((byte)ProgramType.STEP, info.v_type);
-            Assert.Equal(0, info.v_nmos);
-            Assert.Equal(4.5f, info.CUR_MAX);
-            Assert.Equal((byte)CurrentType._25A_, info.v_mcs);
-            Assert.Equal(11015, info.v_ver);
-        }
-
-        [Fact]
-        public void Device_info_of_a_VCTRL_drive_with_nmos_and_2A5_current()
-        {
-            FeedDeviceInfo(2, "VCTRL-2DN-025-V1.1.015");
+            FeedDeviceInfo(2, text);
             garvetor_information info = garvetor_information.get_info(2);
 
-            Assert.Equal("VCTRL-2DN-025-V1.1.015", info.devInfo);
-            Assert.Equal(1, info.v_ctrl);
-            Assert.Equal((byte)ProgramType.BLDC, info.v_type);
-            Assert.Equal(1, info.v_nmos);
-            Assert.Equal(2.5f, info.CUR_MAX);
-            Assert.Equal((byte)CurrentType._2A5_, info.v_mcs);
+            Assert.Equal(text, info.devInfo);
+            Assert.Equal(ctrl, info.v_ctrl);
+            Assert.Equal((byte)type, info.v_type);
+            Assert.Equal(nmos, info.v_nmos);
+            Assert.Equal(curMax, info.CUR_MAX);
+            Assert.Equal((byte)mcs, info.v_mcs);
             Assert.Equal(11015, info.v_ver);
             Assert.Null(garvetor_information.get_info(1).devInfo);
         }
