@@ -419,7 +419,7 @@ namespace GARVETOR
         {
             if (udp_client != null)
             {
-                IPEndPoint ep = new IPEndPoint(IPAddress.Parse("192.168.33.255"), 48899);
+                IPEndPoint ep = new IPEndPoint(IPAddress.Parse(Properties.Settings.Default.DiscoveryAddress), 48899);
                 byte[] buffer = System.Text.Encoding.ASCII.GetBytes(udp_bc_string);
                 //Clear list.
                 lan_ip.Items.Clear();

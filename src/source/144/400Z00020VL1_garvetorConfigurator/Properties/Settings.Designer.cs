@@ -12,5 +12,13 @@ namespace GARVETOR.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("192.168.33.255")]
+        public string DiscoveryAddress {
+            get {
+                return ((string)(this["DiscoveryAddress"]));
+            }
+        }
     }
 }
