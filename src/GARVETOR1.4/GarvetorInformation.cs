@@ -2,6 +2,7 @@ using System;
 using System.IO.Ports;
 using System.Threading;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Text;
 
@@ -115,6 +116,8 @@ namespace GARVETOR
         public static void initSerialPort()
         {
             comPort.DataReceived += dataRecievedHandler;
+            isSerialPortThreadRunning = true;
+            serialPortThread.IsBackground = true;
             serialPortThread.Start();
         }
 
@@ -314,7 +317,7 @@ namespace GARVETOR
         {
             bool retValue = true;
 
-            if (!bcc_checksum(res))
+            if (res.Length < 6 || !bcc_checksum(res))
             {
                 retValue = false;
                 return retValue;
@@ -388,7 +391,7 @@ namespace GARVETOR
                             {
                                 try
                                 {
-                                    spd = float.Parse(parms[1]);
+                                    spd = float.Parse(parms[1], CultureInfo.InvariantCulture);
                                 }
                                 catch
                                 {
@@ -399,7 +402,7 @@ namespace GARVETOR
                             {
                                 try
                                 {
-                                    acc = float.Parse(parms[1]);
+                                    acc = float.Parse(parms[1], CultureInfo.InvariantCulture);
                                 }
                                 catch
                                 {
@@ -410,7 +413,7 @@ namespace GARVETOR
                             {
                                 try
                                 {
-                                    dec = float.Parse(parms[1]);
+                                    dec = float.Parse(parms[1], CultureInfo.InvariantCulture);
                                 }
                                 catch
                                 {
@@ -421,7 +424,7 @@ namespace GARVETOR
                             {
                                 try
                                 {
-                                    cra = float.Parse(parms[1]);
+                                    cra = float.Parse(parms[1], CultureInfo.InvariantCulture);
                                 }
                                 catch
                                 {
@@ -432,7 +435,7 @@ namespace GARVETOR
                             {
                                 try
                                 {
-                                    crn = float.Parse(parms[1]);
+                                    crn = float.Parse(parms[1], CultureInfo.InvariantCulture);
                                 }
                                 catch
                                 {
@@ -443,7 +446,7 @@ namespace GARVETOR
                             {
                                 try
                                 {
-                                    crh = float.Parse(parms[1]);
+                                    crh = float.Parse(parms[1], CultureInfo.InvariantCulture);
                                 }
                                 catch
                                 {
@@ -531,7 +534,7 @@ namespace GARVETOR
                             {
                                 try
                                 {
-                                    zsd = float.Parse(parms[1]);
+                                    zsd = float.Parse(parms[1], CultureInfo.InvariantCulture);
                                 }
                                 catch
                                 {
@@ -698,41 +701,41 @@ namespace GARVETOR
         public void setSpeed(float speed)
         {
             this.spd = speed;
-            sendCommand("cfg spd=" + speed.ToString("f"));
+            sendCommand("cfg spd=" + speed.ToString("f", CultureInfo.InvariantCulture));
 
         }
 
         public void setAcceleration( float acc)
         {
             this.acc = acc;
-            sendCommand("cfg acc=" + acc.ToString("f"));
+            sendCommand("cfg acc=" + acc.ToString("f", CultureInfo.InvariantCulture));
 
         }
 
         public void setDeceleration( float dec)
         {
             this.dec = dec;
-            sendCommand("cfg dec=" + dec.ToString("f"));
+            sendCommand("cfg dec=" + dec.ToString("f", CultureInfo.InvariantCulture));
 
         }
 
         public void setCra( float cra)
         {
             this.cra = cra;
-            sendCommand("cfg cra=" + cra.ToString("f2"));
+            sendCommand("cfg cra=" + cra.ToString("f2", CultureInfo.InvariantCulture));
         }
 
         public void setCrn(float crn)
         {
             this.crn = crn;
-            sendCommand("cfg crn=" + crn.ToString("f2"));
+            sendCommand("cfg crn=" + crn.ToString("f2", CultureInfo.InvariantCulture));
 
         }
 
         public void setCrh(float crh)
         {
             this.crh = crh;
-            sendCommand("cfg crh=" + crh.ToString("f2"));
+            sendCommand("cfg crh=" + crh.ToString("f2", CultureInfo.InvariantCulture));
 
         }
 
@@ -741,7 +744,7 @@ namespace GARVETOR
             this.cra = cra;
             this.crn = crn;
             this.crh = crh;
-            sendCommand("cfg cra=" + cra.ToString("f") + " crn=" + crn.ToString("f") + " crh=" + crh.ToString("f"));
+            sendCommand("cfg cra=" + cra.ToString("f", CultureInfo.InvariantCulture) + " crn=" + crn.ToString("f", CultureInfo.InvariantCulture) + " crh=" + crh.ToString("f", CultureInfo.InvariantCulture));
             
         }
 
@@ -790,7 +793,7 @@ namespace GARVETOR
         public void setZeroSpeed(float speed)
         {
             this.zsd = speed;
-            sendCommand("cfg zsd=" + speed.ToString("f"));
+            sendCommand("cfg zsd=" + speed.ToString("f", CultureInfo.InvariantCulture));
         }
 
         public void setSafePosition(int pos)
@@ -806,7 +809,7 @@ namespace GARVETOR
             this.zsd = zsd;
             this.zsp = zsp;
 
-            sendCommand("cfg osv=" + osv.ToString("d") + " snr=" + snr.ToString("d") + " zsd=" + zsd.ToString("f") + " zsp=" + zsp.ToString("d"));
+            sendCommand("cfg osv=" + osv.ToString("d") + " snr=" + snr.ToString("d") + " zsd=" + zsd.ToString("f", CultureInfo.InvariantCulture) + " zsp=" + zsp.ToString("d"));
         }
     }
 }

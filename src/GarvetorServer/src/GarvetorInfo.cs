@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace GARVETOR
 {
@@ -272,6 +273,7 @@ namespace GARVETOR
         {
             comPort.DataReceived += new System.IO.Ports.SerialDataReceivedEventHandler(dataRecievedHandler);
             isSerialPortThreadRunning = true;
+            serialPortThread.IsBackground = true;
             serialPortThread.Start();
         }
 
@@ -598,7 +600,7 @@ namespace GARVETOR
                         {
                             try
                             {
-                                spd = float.Parse(argList[1]);
+                                spd = float.Parse(argList[1], CultureInfo.InvariantCulture);
                             }
                             catch
                             {
@@ -609,7 +611,7 @@ namespace GARVETOR
                         {
                             try
                             {
-                                acc = float.Parse(argList[1]);
+                                acc = float.Parse(argList[1], CultureInfo.InvariantCulture);
                             }
                             catch
                             {
@@ -620,7 +622,7 @@ namespace GARVETOR
                         {
                             try
                             {
-                                dec = float.Parse(argList[1]);
+                                dec = float.Parse(argList[1], CultureInfo.InvariantCulture);
                             }
                             catch
                             {
@@ -631,7 +633,7 @@ namespace GARVETOR
                         {
                             try
                             {
-                                cra = float.Parse(argList[1]);
+                                cra = float.Parse(argList[1], CultureInfo.InvariantCulture);
                             }
                             catch
                             {
@@ -642,7 +644,7 @@ namespace GARVETOR
                         {
                             try
                             {
-                                crn = float.Parse(argList[1]);
+                                crn = float.Parse(argList[1], CultureInfo.InvariantCulture);
                             }
                             catch
                             {
@@ -653,7 +655,7 @@ namespace GARVETOR
                         {
                             try
                             {
-                                crh = float.Parse(argList[1]);
+                                crh = float.Parse(argList[1], CultureInfo.InvariantCulture);
                             }
                             catch
                             {
@@ -741,7 +743,7 @@ namespace GARVETOR
                         {
                             try
                             {
-                                zsd = float.Parse(argList[1]);
+                                zsd = float.Parse(argList[1], CultureInfo.InvariantCulture);
                             }
                             catch
                             {
@@ -891,7 +893,7 @@ namespace GARVETOR
             {
                 lock (cmdList)
                 {
-                    cmdList.Add(cmd);
+                    cmdList.Add(cid + " " + cmd);
                     rst = true;
                 }
             }
@@ -910,7 +912,7 @@ namespace GARVETOR
                 {
                     if (cmdList.Count > 0)
                     {
-                        cmd = cid + " " + cmdList[0];
+                        cmd = cmdList[0];
                         cmdList.RemoveAt(0);
                     }
                 }
@@ -1038,8 +1040,8 @@ namespace GARVETOR
         /// <param name="cid"></param>
         public void setCid(uint cid)
         {
-            this.cid = cid;
             sendCommand("cfg cid="+cid.ToString("d"));
+            this.cid = cid;
         }
         /// <summary>
         /// 设置电机控制模式
@@ -1057,7 +1059,7 @@ namespace GARVETOR
         public void setSpeed(float speed)
         {
             this.spd = speed;
-            sendCommand("cfg spd="+speed.ToString("f"));
+            sendCommand("cfg spd="+speed.ToString("f", CultureInfo.InvariantCulture));
         }
         /// <summary>
         /// 设置加速度
@@ -1066,7 +1068,7 @@ namespace GARVETOR
         public void setAcceleration(float acc)
         {
             this.acc = acc;
-            sendCommand("cfg acc=" + acc.ToString("f"));
+            sendCommand("cfg acc=" + acc.ToString("f", CultureInfo.InvariantCulture));
         }
         /// <summary>
         /// 设置减速度
@@ -1075,7 +1077,7 @@ namespace GARVETOR
         public void setDeceleration(float dec)
         {
             this.dec = dec;
-            sendCommand("cfg dec=" + dec.ToString("f"));
+            sendCommand("cfg dec=" + dec.ToString("f", CultureInfo.InvariantCulture));
         }
         /// <summary>
         /// 设置启动电流
@@ -1084,7 +1086,7 @@ namespace GARVETOR
         public void setCra(float cra)
         {
             this.cra = cra;
-            sendCommand("cfg cra=" + cra.ToString("f2"));
+            sendCommand("cfg cra=" + cra.ToString("f2", CultureInfo.InvariantCulture));
         }
         /// <summary>
         /// 设置额定电流
@@ -1093,7 +1095,7 @@ namespace GARVETOR
         public void setCrn(float crn)
         {
             this.crn = crn;
-            sendCommand("cfg crn=" + crn.ToString("f2"));
+            sendCommand("cfg crn=" + crn.ToString("f2", CultureInfo.InvariantCulture));
         }
         /// <summary>
         /// 设置峰值电流
@@ -1102,7 +1104,7 @@ namespace GARVETOR
         public void setCrh(float crh)
         {
             this.crh = crh;
-            sendCommand("cfg crh=" + crh.ToString("f2"));
+            sendCommand("cfg crh=" + crh.ToString("f2", CultureInfo.InvariantCulture));
         }
         /// <summary>
         /// 设置电流
@@ -1116,7 +1118,7 @@ namespace GARVETOR
             this.crn = crn;
             this.crh = crh;
 
-            sendCommand("cfg cra=" + cra.ToString("f") + " crn=" + crn.ToString("f") + " crh=" + crh.ToString("f"));
+            sendCommand("cfg cra=" + cra.ToString("f", CultureInfo.InvariantCulture) + " crn=" + crn.ToString("f", CultureInfo.InvariantCulture) + " crh=" + crh.ToString("f", CultureInfo.InvariantCulture));
         }
 
         /// <summary>
@@ -1189,7 +1191,7 @@ namespace GARVETOR
         public void setZeroSpeed(float speed)
         {
             this.zsd = speed;
-            sendCommand("cfg zsd="+speed.ToString("f"));
+            sendCommand("cfg zsd="+speed.ToString("f", CultureInfo.InvariantCulture));
         }
         /// <summary>
         /// 设置安全
@@ -1214,7 +1216,7 @@ namespace GARVETOR
             this.zsd = zsd;
             this.zsp = zsp;
 
-            sendCommand("cfg osv=" + osv.ToString("d") + " snr=" + snr.ToString("d") + " zsd=" + zsd.ToString("f") + " zsp=" + zsp.ToString("d"));
+            sendCommand("cfg osv=" + osv.ToString("d") + " snr=" + snr.ToString("d") + " zsd=" + zsd.ToString("f", CultureInfo.InvariantCulture) + " zsp=" + zsp.ToString("d"));
             
         }
         /*--------------接口函数--------------*/
