@@ -2894,7 +2894,12 @@ namespace GARVETOR
 			{
 				action_item_info item = new action_item_info();
 				item.mode = garvetor_configurator.ACTION_MODE_SPD;
-				item.fdata = Single.Parse(action_speed.Text);
+				if (!Single.TryParse(action_speed.Text, out item.fdata))
+				{
+					garvetor_information.statusString = "error speed, invalid speed value.";
+					garvetor_information.statusMode = 2;
+					return;
+				}
 				action_items.Add(item);
 
 				TextBlock textBlock = new TextBlock();
@@ -2909,8 +2914,12 @@ namespace GARVETOR
 			{
 				action_item_info item = new action_item_info();
 				item.mode = garvetor_configurator.ACTION_MODE_POS;
-				item.idata_a = Int32.Parse(action_position_pos.Text);
-				item.fdata = float.Parse(action_position_spd.Text);
+				if (!Int32.TryParse(action_position_pos.Text, out item.idata_a) || !float.TryParse(action_position_spd.Text, out item.fdata))
+				{
+					garvetor_information.statusString = "error position, invalid position or speed value.";
+					garvetor_information.statusMode = 2;
+					return;
+				}
 				action_items.Add(item);
 
 				TextBlock textBlock = new TextBlock();
@@ -2925,7 +2934,12 @@ namespace GARVETOR
 			{
 				action_item_info item = new action_item_info();
 				item.mode = garvetor_configurator.ACTION_MODE_DELAY;
-				item.idata_a = Int32.Parse(action_delay.Text);
+				if (!Int32.TryParse(action_delay.Text, out item.idata_a))
+				{
+					garvetor_information.statusString = "error delay, invalid delay value.";
+					garvetor_information.statusMode = 2;
+					return;
+				}
 				action_items.Add(item);
 
 				TextBlock textBlock = new TextBlock();
@@ -4605,7 +4619,7 @@ namespace GARVETOR
 
 			if (info != null)
 			{
-				if (info.cid != va)
+				if (info.bdr != cv)
 				{
 					CanData data = new CanData();
 
@@ -4622,7 +4636,7 @@ namespace GARVETOR
 					info.sendCommand(data);
 				}
 
-				bdr = info.bdr = va;
+				bdr = info.bdr = cv;
 			}
 		}
 
@@ -4759,10 +4773,15 @@ namespace GARVETOR
 		}
 		private void btn_shake_cycels_Click(object sender, RoutedEventArgs e)
 		{
-			int spos = Int32.Parse(tbox_spos.Text);
-			int epos = Int32.Parse(tbox_epos.Text);
-			float freq = Single.Parse(tbox_freq.Text);
-			int cycles = Int32.Parse(tbox_cycles_time.Text);
+			int spos, epos, cycles;
+			float freq;
+			if (!Int32.TryParse(tbox_spos.Text, out spos) || !Int32.TryParse(tbox_epos.Text, out epos)
+				|| !Single.TryParse(tbox_freq.Text, out freq) || !Int32.TryParse(tbox_cycles_time.Text, out cycles))
+			{
+				garvetor_information.statusString = "error shake, invalid position, frequency or cycles value.";
+				garvetor_information.statusMode = 2;
+				return;
+			}
 
 			shake_cfg_spos(spos);
 			shake_cfg_epos(epos);
@@ -4772,10 +4791,15 @@ namespace GARVETOR
 
 		private void btn_shake_time_Click(object sender, RoutedEventArgs e)
 		{
-			int spos = Int32.Parse(tbox_spos.Text);
-			int epos = Int32.Parse(tbox_epos.Text);
-			float freq = Single.Parse(tbox_freq.Text);
-			int cycles = Int32.Parse(tbox_cycles_time.Text);
+			int spos, epos, cycles;
+			float freq;
+			if (!Int32.TryParse(tbox_spos.Text, out spos) || !Int32.TryParse(tbox_epos.Text, out epos)
+				|| !Single.TryParse(tbox_freq.Text, out freq) || !Int32.TryParse(tbox_cycles_time.Text, out cycles))
+			{
+				garvetor_information.statusString = "error shake, invalid position, frequency or cycles value.";
+				garvetor_information.statusMode = 2;
+				return;
+			}
 
 			shake_cfg_spos(spos);
 			shake_cfg_epos(epos);
@@ -4832,40 +4856,56 @@ namespace GARVETOR
 			info.sendCommand(data);
 		}
 
+		private bool drive_level(String text, out byte driveLevel)
+		{
+			if (Byte.TryParse(text, out driveLevel))
+				return true;
+
+			garvetor_information.statusString = "error drive level, valid drive level range is (0, 255).";
+			garvetor_information.statusMode = 2;
+			return false;
+		}
+
 		private void btn_nmos1_Click(object sender, RoutedEventArgs e)
 		{
-			byte driveLevel = Byte.Parse(nmos1_value.Text);
-			nmos(0x00, driveLevel);
+			byte driveLevel;
+			if (drive_level(nmos1_value.Text, out driveLevel))
+				nmos(0x00, driveLevel);
 		}
 
 		private void btn_sv1_Click(object sender, RoutedEventArgs e)
 		{
-			byte driveLevel = Byte.Parse(nmos1_value.Text);
-			sv(0x00, driveLevel);
+			byte driveLevel;
+			if (drive_level(nmos1_value.Text, out driveLevel))
+				sv(0x00, driveLevel);
 		}
 
 		private void btn_nmos2_Click(object sender, RoutedEventArgs e)
 		{
-			byte driveLevel = Byte.Parse(nmos2_value.Text);
-			nmos(0x01, driveLevel);
+			byte driveLevel;
+			if (drive_level(nmos2_value.Text, out driveLevel))
+				nmos(0x01, driveLevel);
 		}
 
 		private void btn_sv2_Click(object sender, RoutedEventArgs e)
 		{
-			byte driveLevel = Byte.Parse(nmos2_value.Text);
-			sv(0x01, driveLevel);
+			byte driveLevel;
+			if (drive_level(nmos2_value.Text, out driveLevel))
+				sv(0x01, driveLevel);
 		}
 
 		private void btn_nmos3_Click(object sender, RoutedEventArgs e)
 		{
-			byte driveLevel = Byte.Parse(nmos3_value.Text);
-			nmos(0x02, driveLevel);
+			byte driveLevel;
+			if (drive_level(nmos3_value.Text, out driveLevel))
+				nmos(0x02, driveLevel);
 		}
 
 		private void btn_sv3_Click(object sender, RoutedEventArgs e)
 		{
-			byte driveLevel = Byte.Parse(nmos3_value.Text);
-			sv(0x02, driveLevel);
+			byte driveLevel;
+			if (drive_level(nmos3_value.Text, out driveLevel))
+				sv(0x02, driveLevel);
 		}
 	}
 }

@@ -234,9 +234,17 @@ namespace GARVETOR
                     if (lan_ip.SelectedIndex >= 0)
                     {
                         string address = lan_ip.Items[lan_ip.SelectedIndex].ToString();
-                        int port = int.Parse(lan_port.Text);
+                        int port;
 
-                        socketOpen(address, port);
+                        if (int.TryParse(lan_port.Text, out port) && (port >= IPEndPoint.MinPort) && (port <= IPEndPoint.MaxPort))
+                        {
+                            socketOpen(address, port);
+                        }
+                        else
+                        {
+                            garvetor_information.statusString = "wrong port : " + lan_port.Text;
+                            garvetor_information.statusMode = 2;
+                        }
                     }
                 }
                 else
@@ -282,7 +290,7 @@ namespace GARVETOR
 
                 garvetor_information.client.BeginConnect(garvetor_information.point, SockectConnectCallback, this);
 
-                if(!garvetor_information.timeoutObject.WaitOne(1000, false))
+                if(!garvetor_information.timeoutObject.WaitOne(1000, false) || !garvetor_information.client.Connected)
                 {
                     garvetor_information.statusString = "Failed to connect : " + garvetor_information.point.ToString();
                     garvetor_information.statusMode = 2;
