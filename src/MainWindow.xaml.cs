@@ -57,9 +57,9 @@ namespace GARVETOR
 
         private void timer_Tick(object sender, EventArgs e)
         {
-            foreach (garvetor_configurator vc1 in garvetor_configs)
+            foreach (garvetor_configurator configurator in garvetor_configs)
             {
-                vc1.update();
+                configurator.update();
             }
 
             if (garvetor_information.commMode == 2)
@@ -288,7 +288,7 @@ namespace GARVETOR
                 garvetor_information.client = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 garvetor_information.timeoutObject = new System.Threading.ManualResetEvent(false);
 
-                garvetor_information.client.BeginConnect(garvetor_information.point, SockectConnectCallback, this);
+                garvetor_information.client.BeginConnect(garvetor_information.point, SocketConnectCallback, this);
 
                 if(!garvetor_information.timeoutObject.WaitOne(1000, false) || !garvetor_information.client.Connected)
                 {
@@ -348,15 +348,15 @@ namespace GARVETOR
             for (int i = 0; i < 33; i++)
                 garvetor_information.get_info(i).devInfo = null;
 
-            foreach (garvetor_configurator vc1 in garvetor_configs)
+            foreach (garvetor_configurator configurator in garvetor_configs)
             {
-                vc1.Visibility = Visibility.Hidden;
+                configurator.Visibility = Visibility.Hidden;
             }
             state_step = 1000;
         }
 
         // Socket Connection Callback
-        internal static void SockectConnectCallback(IAsyncResult ar)
+        internal static void SocketConnectCallback(IAsyncResult ar)
         {
             try
             {
@@ -509,9 +509,9 @@ namespace GARVETOR
             for (int i = 0; i < 33; i++)
                 garvetor_information.get_info(i).devInfo = null;
 
-            foreach (garvetor_configurator vc1 in garvetor_configs)
+            foreach (garvetor_configurator configurator in garvetor_configs)
             {
-                vc1.Visibility = Visibility.Hidden;
+                configurator.Visibility = Visibility.Hidden;
             }
             state_step = 1000;
         }
@@ -666,7 +666,7 @@ namespace GARVETOR
 
             garvetor_information.create_infos();
 
-            IAddChild motorAdduser = motorList;
+            IAddChild motorListAdder = motorList;
 
             for (int cnt = 0; cnt < 33; cnt++)
             {
@@ -675,7 +675,7 @@ namespace GARVETOR
                 garvetor_configs[cnt].CID = cnt;
                 garvetor_configs[cnt].info.Cid = (UInt16)cnt;
 
-                motorAdduser.AddChild(garvetor_configs[cnt]);
+                motorListAdder.AddChild(garvetor_configs[cnt]);
             }
 
             isCommThreadRunning = true;

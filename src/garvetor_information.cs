@@ -112,7 +112,7 @@ namespace GARVETOR
         //////////////////////////////////////////////////////////////
 
         public const int S_ERRCODE_NONE         = 0;
-        public const int S_ERRCODE_DISCONNETED  = 1;
+        public const int S_ERRCODE_DISCONNECTED = 1;
 
         public const int COMM_MODE_VU1     = 0;
         public const int COMM_MODE_VU2     = 1;
