@@ -62,7 +62,7 @@ namespace GARVETOR
                 configurator.update();
             }
 
-            if (garvetor_information.commMode == 2)
+            if (garvetor_information.commMode == garvetor_information.COMM_MODE_VTCP)
             {
                 if (garvetor_information.flgSocketDisconnected)
                 {
@@ -103,7 +103,7 @@ namespace GARVETOR
             if (commMode != garvetor_information.commMode)
             {
                 commMode = garvetor_information.commMode;
-                if (garvetor_information.commMode == 2)
+                if (garvetor_information.commMode == garvetor_information.COMM_MODE_VTCP)
                 {
                     group_vtcp_ip.Visibility = System.Windows.Visibility.Visible;
                     group_vtcp_port.Visibility = System.Windows.Visibility.Visible;
@@ -162,7 +162,7 @@ namespace GARVETOR
                     }
                 case 201:
                     {
-                        if (garvetor_information.commMode == 2) {
+                        if (garvetor_information.commMode == garvetor_information.COMM_MODE_VTCP) {
                             socketClose();
                         }
                         else
@@ -227,7 +227,7 @@ namespace GARVETOR
         bool isOpened = false;
         private void com_open_Click(object sender, RoutedEventArgs e)
         {
-            if (garvetor_information.commMode == 2)
+            if (garvetor_information.commMode == garvetor_information.COMM_MODE_VTCP)
             {
                 if (isOpened == false)
                 {
@@ -273,7 +273,7 @@ namespace GARVETOR
 
         private void on_socket_process(int code)
         {
-            if (code == 1)
+            if (code == garvetor_information.S_ERRCODE_DISCONNECTED)
             {
                 socketClose();
             }
@@ -441,7 +441,7 @@ namespace GARVETOR
         {
             //VBYTEの設定
             garvetor_information.comPort.PortName = "" + com_ports.SelectedValue;
-            if (garvetor_information.commMode == 0)
+            if (garvetor_information.commMode == garvetor_information.COMM_MODE_VU1)
             {
                 garvetor_information.comPort.BaudRate = 115200;
                 CanData._VBYTE = 128;
@@ -519,13 +519,13 @@ namespace GARVETOR
         private void cmd_mode_Checked(object sender, RoutedEventArgs e)
         {
             cmd_box.Visibility = System.Windows.Visibility.Visible;
-            garvetor_information.cmdMode = 1;
+            garvetor_information.cmdMode = garvetor_information.CMD_MODE_CMDLINE;
         }
 
         private void cmd_mode_Unchecked(object sender, RoutedEventArgs e)
         {
             cmd_box.Visibility = System.Windows.Visibility.Hidden;
-            garvetor_information.cmdMode = 0;
+            garvetor_information.cmdMode = garvetor_information.CMD_MODE_NORMAL;
         }
 
         private void TextBox_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
@@ -628,7 +628,7 @@ namespace GARVETOR
 
                 com_ports.SelectedIndex = tmpIndex;
 
-                if ((garvetor_information.commMode != 2) && isOpened && !garvetor_information.comPort.IsOpen)
+                if ((garvetor_information.commMode != garvetor_information.COMM_MODE_VTCP) && isOpened && !garvetor_information.comPort.IsOpen)
                 {
                     serialPortClose();
                 }
@@ -687,7 +687,7 @@ namespace GARVETOR
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            if (garvetor_information.commMode == 2)
+            if (garvetor_information.commMode == garvetor_information.COMM_MODE_VTCP)
             {
                 socketClose();
             }
@@ -733,7 +733,7 @@ namespace GARVETOR
         {
             garvetor_information.commMode = com_mode.SelectedIndex;
 
-            if (garvetor_information.commMode == 2)
+            if (garvetor_information.commMode == garvetor_information.COMM_MODE_VTCP)
             {
                 CanData._VBYTE = 240;
             }

@@ -21,10 +21,10 @@ namespace GARVETOR
 			public float fdata;
 		};
 		private List<action_item_info> action_items = new List<action_item_info>();
-		public byte v_type = 0xff;
-		public byte v_mcs = 0xff;
+		public byte v_type = (byte)ProgramType._UNDEFINE_;
+		public byte v_mcs = (byte)CurrentType._UNDEFINE_;
 		public byte v_ctrl = 0xff;
-		public byte v_nmos = 0xff;
+		public byte v_nmos = (byte)MosType._UNDEFINE_;
 
 		public garvetor_information info { get; set; }
 
@@ -82,7 +82,7 @@ namespace GARVETOR
 			if (v_mcs != info.v_mcs)
 			{
 				v_mcs = info.v_mcs;
-				if (v_mcs == 0)
+				if (v_mcs == (byte)CurrentType._2A5_)
 				{
 					param_mcs_64.Visibility = Visibility.Hidden;
 					param_mcs_128.Visibility = Visibility.Hidden;
@@ -117,7 +117,7 @@ namespace GARVETOR
 			{
 				v_type = info.v_type;
 
-				if ((v_type == 1) || (v_type == 3))
+				if ((v_type == (byte)ProgramType.DC) || (v_type == (byte)ProgramType.STEP))
 				{
 					param_item_edir.Visibility = Visibility.Hidden;
 					param_item_elns.Visibility = Visibility.Hidden;
@@ -130,7 +130,7 @@ namespace GARVETOR
 					param_item_esds.Visibility = Visibility.Hidden;
 					btn_eclr.Visibility = Visibility.Hidden;
 				}
-				else if ((v_type == 2) || (v_type == 4))
+				else if ((v_type == (byte)ProgramType.BLDC) || (v_type == (byte)ProgramType._5PHASE_))
 				{
 					param_item_edir.Visibility = Visibility.Visible;
 					param_item_elns.Visibility = Visibility.Visible;
@@ -152,28 +152,28 @@ namespace GARVETOR
 					btn_eclr.Visibility = Visibility.Visible;
 				}
 
-				if (v_type == 1)
+				if (v_type == (byte)ProgramType.DC)
 				{
 					g_param_sds.Visibility = Visibility.Hidden;
 					g_param_zcr.Visibility = Visibility.Hidden;
 					param_zmd_item5.Visibility = Visibility.Hidden;
 					param_zmd_item6.Visibility = Visibility.Hidden;
 				}
-				else if (v_type == 2)
+				else if (v_type == (byte)ProgramType.BLDC)
 				{
 					g_param_sds.Visibility = Visibility.Hidden;
 					g_param_zcr.Visibility = Visibility.Visible;
 					param_zmd_item5.Visibility = Visibility.Hidden;
 					param_zmd_item6.Visibility = Visibility.Visible;
 				}
-				else if (v_type == 3)
+				else if (v_type == (byte)ProgramType.STEP)
 				{
 					g_param_sds.Visibility = Visibility.Visible;
 					g_param_zcr.Visibility = Visibility.Visible;
 					param_zmd_item5.Visibility = Visibility.Visible;
 					param_zmd_item6.Visibility = Visibility.Hidden;
 				}
-				else if (v_type == 4)
+				else if (v_type == (byte)ProgramType._5PHASE_)
 				{
 					g_param_sds.Visibility = Visibility.Visible;
 					g_param_zcr.Visibility = Visibility.Visible;
@@ -1249,7 +1249,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 3;
+					data.addr_cmd = (byte)CAN_REGISTER.SPD;
 					data.data = new byte[4];
 					data.data[0] = (byte)((val.uData >> 24) & 0xff);
 					data.data[1] = (byte)((val.uData >> 16) & 0xff);
@@ -1466,7 +1466,7 @@ namespace GARVETOR
 			}
 			finally
 			{
-				if (garvetor_information.commMode == 1)
+				if (garvetor_information.commMode == garvetor_information.COMM_MODE_VU2)
 				{
 					// rs485, 2400 - 921600
 					if ((v > 921600) || (v < 2400))
@@ -1475,7 +1475,7 @@ namespace GARVETOR
 						errMsg = "wrong baudrate, valid baudrate range for rs485 is (2400, 921600).";
 					}
 				}
-				if (garvetor_information.commMode == 0)
+				if (garvetor_information.commMode == garvetor_information.COMM_MODE_VU1)
 				{
 					// rs232, 2400 - 921600
 					if ((v > 921600) || (v < 2400))
@@ -1522,7 +1522,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 0;
+					data.addr_cmd = (byte)CAN_REGISTER.CID;
 					data.data = new byte[4];
 
 					data.data[0] = (byte)((cv >> 24) & 0xff);
@@ -1557,7 +1557,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 2;
+					data.addr_cmd = (byte)CAN_REGISTER.MCS;
 					data.data = new byte[4];
 					data.data[0] = (byte)((cv >> 24) & 0xff);
 					data.data[1] = (byte)((cv >> 16) & 0xff);
@@ -1632,7 +1632,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 4;
+					data.addr_cmd = (byte)CAN_REGISTER.ACC;
 					data.data = new byte[4];
 					data.data[0] = (byte)((val.uData >> 24) & 0xff);
 					data.data[1] = (byte)((val.uData >> 16) & 0xff);
@@ -1708,7 +1708,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 5;
+					data.addr_cmd = (byte)CAN_REGISTER.DEC;
 					data.data = new byte[4];
 					data.data[0] = (byte)((val.uData >> 24) & 0xff);
 					data.data[1] = (byte)((val.uData >> 16) & 0xff);
@@ -1784,7 +1784,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 6;
+					data.addr_cmd = (byte)CAN_REGISTER.CRA;
 					data.data = new byte[4];
 
 					data.data[0] = (byte)((val.uData >> 24) & 0xff);
@@ -1861,7 +1861,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 7;
+					data.addr_cmd = (byte)CAN_REGISTER.CRN;
 					data.data = new byte[4];
 
 					data.data[0] = (byte)((val.uData >> 24) & 0xff);
@@ -1938,7 +1938,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 8;
+					data.addr_cmd = (byte)CAN_REGISTER.CRH;
 					data.data = new byte[4];
 
 					data.data[0] = (byte)((val.uData >> 24) & 0xff);
@@ -1974,7 +1974,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 9;
+					data.addr_cmd = (byte)CAN_REGISTER.S1S2;
 					data.data = new byte[4];
 					data.data[0] = (byte)cv;
 					data.data[1] = (byte)s1r;
@@ -2008,7 +2008,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 9;
+					data.addr_cmd = (byte)CAN_REGISTER.S1S2;
 					data.data = new byte[4];
 					data.data[0] = (byte)s1f;
 					data.data[1] = (byte)cv;
@@ -2042,7 +2042,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 9;
+					data.addr_cmd = (byte)CAN_REGISTER.S1S2;
 					data.data = new byte[4];
 					data.data[0] = (byte)s1f;
 					data.data[1] = (byte)s1r;
@@ -2076,7 +2076,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 9;
+					data.addr_cmd = (byte)CAN_REGISTER.S1S2;
 					data.data = new byte[4];
 					data.data[0] = (byte)s1f;
 					data.data[1] = (byte)s1r;
@@ -2111,7 +2111,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 10;
+					data.addr_cmd = (byte)CAN_REGISTER.S3S4;
 					data.data = new byte[4];
 					data.data[0] = (byte)cv;
 					data.data[1] = (byte)s3r;
@@ -2145,7 +2145,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 10;
+					data.addr_cmd = (byte)CAN_REGISTER.S3S4;
 					data.data = new byte[4];
 					data.data[0] = (byte)s3f;
 					data.data[1] = (byte)cv;
@@ -2180,7 +2180,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 14;
+					data.addr_cmd = (byte)CAN_REGISTER.ZMD;
 					data.data = new byte[4];
 					data.data[0] = (byte)((cv >> 24) & 0xff);
 					data.data[1] = (byte)((cv >> 16) & 0xff);
@@ -2214,7 +2214,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 15;
+					data.addr_cmd = (byte)CAN_REGISTER.OSV;
 					data.data = new byte[4];
 					data.data[0] = (byte)((cv >> 24) & 0xff);
 					data.data[1] = (byte)((cv >> 16) & 0xff);
@@ -2248,7 +2248,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 16;
+					data.addr_cmd = (byte)CAN_REGISTER.SNR;
 					data.data = new byte[4];
 					data.data[0] = (byte)((cv >> 24) & 0xff);
 					data.data[1] = (byte)((cv >> 16) & 0xff);
@@ -2320,7 +2320,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 17;
+					data.addr_cmd = (byte)CAN_REGISTER.ZSD;
 					data.data = new byte[4];
 					data.data[0] = (byte)((val.uData >> 24) & 0xff);
 					data.data[1] = (byte)((val.uData >> 16) & 0xff);
@@ -2381,7 +2381,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 18;
+					data.addr_cmd = (byte)CAN_REGISTER.ZSP;
 					data.data = new byte[4];
 					data.data[0] = (byte)((val.uData >> 24) & 0xff);
 					data.data[1] = (byte)((val.uData >> 16) & 0xff);
@@ -2454,7 +2454,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 28;
+					data.addr_cmd = (byte)CAN_REGISTER.ZCR;
 					data.data = new byte[4];
 					data.data[0] = (byte)((val.uData >> 24) & 0xff);
 					data.data[1] = (byte)((val.uData >> 16) & 0xff);
@@ -2526,7 +2526,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 27;
+					data.addr_cmd = (byte)CAN_REGISTER.SDS;
 					data.data = new byte[4];
 					data.data[0] = (byte)((val.uData >> 24) & 0xff);
 					data.data[1] = (byte)((val.uData >> 16) & 0xff);
@@ -2572,7 +2572,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 24;
+					data.addr_cmd = (byte)CAN_REGISTER.PAE;
 					data.data = new byte[4];
 					data.data[0] = (byte)((cv >> 24) & 0xff);
 					data.data[1] = (byte)((cv >> 16) & 0xff);
@@ -2606,7 +2606,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 26;
+					data.addr_cmd = (byte)CAN_REGISTER.ZAR;
 					data.data = new byte[4];
 					data.data[0] = (byte)((cv >> 24) & 0xff);
 					data.data[1] = (byte)((cv >> 16) & 0xff);
@@ -3232,7 +3232,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 13;
+					data.addr_cmd = (byte)CAN_REGISTER.SPS;
 					data.data = new byte[4];
 					tmp = (byte)(s6 & 0x01);
 
@@ -3283,7 +3283,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 13;
+					data.addr_cmd = (byte)CAN_REGISTER.SPS;
 					data.data = new byte[4];
 					tmp = (byte)(s6 & 0x01);
 
@@ -3335,7 +3335,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 13;
+					data.addr_cmd = (byte)CAN_REGISTER.SPS;
 					data.data = new byte[4];
 					tmp = (byte)(s6 & 0x01);
 
@@ -3387,7 +3387,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 13;
+					data.addr_cmd = (byte)CAN_REGISTER.SPS;
 					data.data = new byte[4];
 					tmp = (byte)(s6 & 0x01);
 
@@ -3438,7 +3438,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 13;
+					data.addr_cmd = (byte)CAN_REGISTER.SPS;
 					data.data = new byte[4];
 					tmp = (byte)(s6 & 0x01);
 
@@ -3490,7 +3490,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 13;
+					data.addr_cmd = (byte)CAN_REGISTER.SPS;
 					data.data = new byte[4];
 
 					tmp = (byte)(cv & 0x01);
@@ -3543,7 +3543,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 10;
+					data.addr_cmd = (byte)CAN_REGISTER.S3S4;
 					data.data = new byte[4];
 					data.data[0] = (byte)s3f;
 					data.data[1] = (byte)s3r;
@@ -3577,7 +3577,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 10;
+					data.addr_cmd = (byte)CAN_REGISTER.S3S4;
 					data.data = new byte[4];
 					data.data[0] = (byte)s3f;
 					data.data[1] = (byte)s3r;
@@ -3611,7 +3611,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 11;
+					data.addr_cmd = (byte)CAN_REGISTER.S5S6;
 					data.data = new byte[4];
 					data.data[0] = (byte)cv;
 					data.data[1] = (byte)s5r;
@@ -3645,7 +3645,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 11;
+					data.addr_cmd = (byte)CAN_REGISTER.S5S6;
 					data.data = new byte[4];
 					data.data[0] = (byte)s5f;
 					data.data[1] = (byte)cv;
@@ -3679,7 +3679,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 11;
+					data.addr_cmd = (byte)CAN_REGISTER.S5S6;
 					data.data = new byte[4];
 					data.data[0] = (byte)s5f;
 					data.data[1] = (byte)s5r;
@@ -3713,7 +3713,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 11;
+					data.addr_cmd = (byte)CAN_REGISTER.S5S6;
 					data.data = new byte[4];
 					data.data[0] = (byte)s5f;
 					data.data[1] = (byte)s5r;
@@ -3747,7 +3747,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 23;
+					data.addr_cmd = (byte)CAN_REGISTER.MSRV;
 					data.data = new byte[4];
 					data.data[0] = (byte)cv;
 					data.data[1] = (byte)msv;
@@ -3781,7 +3781,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 23;
+					data.addr_cmd = (byte)CAN_REGISTER.MSRV;
 					data.data = new byte[4];
 					data.data[0] = (byte)msr;
 					data.data[1] = (byte)cv;
@@ -3815,7 +3815,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 23;
+					data.addr_cmd = (byte)CAN_REGISTER.MSRV;
 					data.data = new byte[4];
 					data.data[0] = (byte)msr;
 					data.data[1] = (byte)msv;
@@ -3849,7 +3849,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 23;
+					data.addr_cmd = (byte)CAN_REGISTER.MSRV;
 					data.data = new byte[4];
 					data.data[0] = (byte)msr;
 					data.data[1] = (byte)msv;
@@ -3928,7 +3928,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 32;
+					data.addr_cmd = (byte)CAN_REGISTER.EMOD;
 					data.data = new byte[4];
 					data.data[0] = (byte)((cv >> 24) & 0xff);
 					data.data[1] = (byte)((cv >> 16) & 0xff);
@@ -3999,7 +3999,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 33;
+					data.addr_cmd = (byte)CAN_REGISTER.ELNS;
 					data.data = new byte[4];
 
 					data.data[0] = (byte)((val.uData >> 24) & 0xff);
@@ -4073,7 +4073,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 34;
+					data.addr_cmd = (byte)CAN_REGISTER.ESTP;
 					data.data = new byte[4];
 
 					data.data[0] = (byte)((val.uData >> 24) & 0xff);
@@ -4147,7 +4147,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 35;
+					data.addr_cmd = (byte)CAN_REGISTER.ERTY;
 					data.data = new byte[4];
 
 					data.data[0] = (byte)((val.uData >> 24) & 0xff);
@@ -4221,7 +4221,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 37;
+					data.addr_cmd = (byte)CAN_REGISTER.EZ;
 					data.data = new byte[4];
 
 					data.data[0] = (byte)((val.uData >> 24) & 0xff);
@@ -4257,7 +4257,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 36;
+					data.addr_cmd = (byte)CAN_REGISTER.EDIR;
 					data.data = new byte[4];
 					data.data[0] = (byte)((cv >> 24) & 0xff);
 					data.data[1] = (byte)((cv >> 16) & 0xff);
@@ -4291,7 +4291,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 38;
+					data.addr_cmd = (byte)CAN_REGISTER.EWR;
 					data.data = new byte[4];
 					data.data[0] = (byte)((cv >> 24) & 0xff);
 					data.data[1] = (byte)((cv >> 16) & 0xff);
@@ -4363,7 +4363,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 39;
+					data.addr_cmd = (byte)CAN_REGISTER.ERATIO;
 					data.data = new byte[4];
 					data.data[0] = (byte)((val.uData >> 24) & 0xff);
 					data.data[1] = (byte)((val.uData >> 16) & 0xff);
@@ -4436,7 +4436,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 40;
+					data.addr_cmd = (byte)CAN_REGISTER.ESDS;
 					data.data = new byte[4];
 					data.data[0] = (byte)((val.uData >> 24) & 0xff);
 					data.data[1] = (byte)((val.uData >> 16) & 0xff);
@@ -4476,7 +4476,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 19;
+					data.addr_cmd = (byte)CAN_REGISTER.DMD;
 					data.data = new byte[4];
 					data.data[0] = (byte)((cv >> 24) & 0xff);
 					data.data[1] = (byte)((cv >> 16) & 0xff);
@@ -4548,7 +4548,7 @@ namespace GARVETOR
 					data.target_id = info.Cid;
 					data.source_id = 0;
 					data.cw = 2;
-					data.addr_cmd = 20;
+					data.addr_cmd = (byte)CAN_REGISTER.DAR;
 					data.data = new byte[4];
 					data.data[0] = (byte)((val.uData >> 24) & 0xff);
 					data.data[1] = (byte)((val.uData >> 16) & 0xff);
