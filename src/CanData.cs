@@ -41,7 +41,6 @@ namespace GARVETOR
         /// <returns></returns>
         public byte[] getCmd()
         {
-            byte[] resData = null;
             byte[] t = new byte[15];
             uint tmp = 0;
             int t_index = 0;
@@ -54,7 +53,7 @@ namespace GARVETOR
             tmp = tmp + cw;
             tmp = tmp << 7;
             tmp = tmp + addr_cmd;
-            t[0] = Convert.ToByte(0x02);
+            t[0] = 0x02;
             t[1] = Convert.ToByte((tmp >> 24) & 0xff);
             t[2] = Convert.ToByte((tmp >> 16) & 0xff);
             t[3] = Convert.ToByte((tmp >> 8) & 0xff);
@@ -70,9 +69,8 @@ namespace GARVETOR
             t_index = 6 + t[5];
             t[t_index] = bcc_checksum(t, 0, t_index);
             t_index++;
-            resData = toSendData(t, t_index);
 
-            return resData;
+            return toSendData(t, t_index);
         }
 
         /// <summary>

@@ -56,7 +56,7 @@ namespace GARVETOR
 
             if (lastTick != -1)
             {
-                isTimeout = (DateTime.Now.Ticks > (lastTick + interval)) ? true : false;
+                isTimeout = (DateTime.Now.Ticks > (lastTick + interval));
             }
 
             return isTimeout;

@@ -206,7 +206,7 @@ namespace GARVETOR
                         break;
                 }
             }
-            return (IntPtr)0;
+            return IntPtr.Zero;
         }
 
         private void showStatusBarText(String status,bool isOk)
@@ -723,7 +723,7 @@ namespace GARVETOR
                 
                 cd.data = new byte[2];
                 cd.data[0] = 10;
-                cd.data[1] = (byte)7;
+                cd.data[1] = 7;
 
                 garvetor_information.get_info(cnt).sendCommand(cd);
             }

@@ -436,7 +436,7 @@ namespace GARVETOR
 				s1 = info.s1;
 				param_s1.SelectedIndex = (int)s1;
 			}
-			chkbox_s1.IsEnabled = (s1 == 1) ? true : false;
+			chkbox_s1.IsEnabled = (s1 == 1);
 		}
 		private uint s1 = 0;
 
@@ -447,7 +447,7 @@ namespace GARVETOR
 				s2 = info.s2;
 				param_s2.SelectedIndex = (int)s2;
 			}
-			chkbox_s2.IsEnabled = (s2 == 1) ? true : false;
+			chkbox_s2.IsEnabled = (s2 == 1);
 		}
 		private uint s2 = 0;
 
@@ -458,7 +458,7 @@ namespace GARVETOR
 				s3 = info.s3;
 				param_s3.SelectedIndex = (int)s3;
 			}
-			chkbox_s3.IsEnabled = (s3 == 1) ? true : false;
+			chkbox_s3.IsEnabled = (s3 == 1);
 		}
 		private uint s3 = 0;
 
@@ -469,7 +469,7 @@ namespace GARVETOR
 				s4 = info.s4;
 				param_s4.SelectedIndex = (int)s4;
 			}
-			chkbox_s4.IsEnabled = (s4 == 1) ? true : false;
+			chkbox_s4.IsEnabled = (s4 == 1);
 		}
 		private uint s4 = 0;
 
@@ -480,7 +480,7 @@ namespace GARVETOR
 				s5 = info.s5;
 				param_s5.SelectedIndex = (int)s5;
 			}
-			chkbox_s5.IsEnabled = (s5 == 1) ? true : false;
+			chkbox_s5.IsEnabled = (s5 == 1);
 		}
 		private uint s5 = 0;
 
@@ -491,7 +491,7 @@ namespace GARVETOR
 				s6 = info.s6;
 				param_s6.SelectedIndex = (int)s6;
 			}
-			chkbox_s6.IsEnabled = (s6 == 1) ? true : false;
+			chkbox_s6.IsEnabled = (s6 == 1);
 		}
 		private uint s6 = 0;
 
@@ -1490,7 +1490,6 @@ namespace GARVETOR
 					garvetor_information.statusString = errMsg;
 					garvetor_information.statusMode = 2;
 				}
-				uint prev = info.bdr;
 				param_bdr.Text = v.ToString("d");
 				bdr = info.bdr = v;
 			}
@@ -3251,10 +3250,10 @@ namespace GARVETOR
 					tmp <<= 1;
 					tmp += (byte)(cv & 0x01);
 
-					data.data[0] = (byte)((0x00) & 0xff);
-					data.data[1] = (byte)((0x00) & 0xff);
-					data.data[2] = (byte)((0x00) & 0xff);
-					data.data[3] = (byte)(tmp & 0xff);
+					data.data[0] = 0x00;
+					data.data[1] = 0x00;
+					data.data[2] = 0x00;
+					data.data[3] = tmp;
 					info.sendCommand(data);
 				}
 
@@ -3302,10 +3301,10 @@ namespace GARVETOR
 					tmp <<= 1;
 					tmp += (byte)(s1 & 0x01);
 
-					data.data[0] = (byte)(0x00);
-					data.data[1] = (byte)(0x00);
-					data.data[2] = (byte)(0x00);
-					data.data[3] = (byte)(tmp & 0xff);
+					data.data[0] = 0x00;
+					data.data[1] = 0x00;
+					data.data[2] = 0x00;
+					data.data[3] = tmp;
 
 					info.sendCommand(data);
 				}
@@ -3354,10 +3353,10 @@ namespace GARVETOR
 					tmp <<= 1;
 					tmp += (byte)(s1 & 0x01);
 
-					data.data[0] = (byte)(0x00 & 0xff);
-					data.data[1] = (byte)(0x00 & 0xff);
-					data.data[2] = (byte)(0x00 & 0xff);
-					data.data[3] = (byte)(tmp & 0xff);
+					data.data[0] = 0x00;
+					data.data[1] = 0x00;
+					data.data[2] = 0x00;
+					data.data[3] = tmp;
 					
 					info.sendCommand(data);
 				}
@@ -3406,10 +3405,10 @@ namespace GARVETOR
 					tmp <<= 1;
 					tmp += (byte)(s1 & 0x01);
 
-					data.data[0] = (byte)(0x00 & 0xff);
-					data.data[1] = (byte)(0x00 & 0xff);
-					data.data[2] = (byte)(0x00 & 0xff);
-					data.data[3] = (byte)(tmp & 0xff);
+					data.data[0] = 0x00;
+					data.data[1] = 0x00;
+					data.data[2] = 0x00;
+					data.data[3] = tmp;
 					info.sendCommand(data);
 				}
 
@@ -3457,10 +3456,10 @@ namespace GARVETOR
 					tmp <<= 1;
 					tmp += (byte)(s1 & 0x01);
 
-					data.data[0] = (byte)((0x00) & 0xff);
-					data.data[1] = (byte)((0x00) & 0xff);
-					data.data[2] = (byte)((0x00) & 0xff);
-					data.data[3] = (byte)((tmp & 0xff));
+					data.data[0] = 0x00;
+					data.data[1] = 0x00;
+					data.data[2] = 0x00;
+					data.data[3] = tmp;
 
 					info.sendCommand(data);
 				}
@@ -3510,10 +3509,10 @@ namespace GARVETOR
 					tmp <<= 1;
 					tmp += (byte)(s1 & 0x01);
 
-					data.data[0] = (byte)((0x00) & 0xff);
-					data.data[1] = (byte)((0x00) & 0xff);
-					data.data[2] = (byte)((0x00) & 0xff);
-					data.data[3] = (byte)((tmp & 0xff));
+					data.data[0] = 0x00;
+					data.data[1] = 0x00;
+					data.data[2] = 0x00;
+					data.data[3] = tmp;
 
 					info.sendCommand(data);
 				}

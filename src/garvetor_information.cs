@@ -235,7 +235,7 @@ namespace GARVETOR
 
         public static void setCallback(SocketCallback callback, Object obj)
         {
-            _func = (SocketCallback)callback;
+            _func = callback;
             _obj = obj;
         }
 
