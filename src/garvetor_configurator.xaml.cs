@@ -1570,7 +1570,6 @@ namespace GARVETOR
 		}
 
 		// acc
-		// KeyDown path
 		private void param_acc_LostFocus(object sender, RoutedEventArgs e)
 		{
 			change_acc();
@@ -1646,7 +1645,6 @@ namespace GARVETOR
 		}
 
 		// dec
-		// KeyDown path
 		private void param_dec_LostFocus(object sender, RoutedEventArgs e)
 		{
 			change_dec();
@@ -1722,7 +1720,6 @@ namespace GARVETOR
 		}
 
 		// cra
-		// KeyDown path
 		private void param_cra_LostFocus(object sender, RoutedEventArgs e)
 		{
 			change_cra();
@@ -1799,7 +1796,6 @@ namespace GARVETOR
 		}
 
 		// crn
-		// KeyDown path
 		private void param_crn_LostFocus(object sender, RoutedEventArgs e)
 		{
 			change_crn();
@@ -1876,7 +1872,6 @@ namespace GARVETOR
 		}
 
 		// crh
-		// KeyDown path
 		private void param_crh_LostFocus(object sender, RoutedEventArgs e)
 		{
 			change_crh();
