@@ -673,8 +673,8 @@ namespace GARVETOR
                 canData.cw = 3;
                 canData.addr_cmd = 30;
                 canData.data = new byte[2];
-                canData.data[0] = (byte)(0);
-                canData.data[1] = (byte)(0x03);
+                canData.data[0] = 0;
+                canData.data[1] = 0x03;
             }
             return canData;
         }        
