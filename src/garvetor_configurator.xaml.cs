@@ -4765,7 +4765,7 @@ namespace GARVETOR
 
 			info.sendCommand(data);
 		}
-		private void btn_shake_cycels_Click(object sender, RoutedEventArgs e)
+		private void shake_start(byte cmd)
 		{
 			int spos, epos, cycles;
 			float freq;
@@ -4780,25 +4780,17 @@ namespace GARVETOR
 			shake_cfg_spos(spos);
 			shake_cfg_epos(epos);
 			shake_cfg_freq(freq);
-			shake_cmd(1, cycles);
+			shake_cmd(cmd, cycles);
+		}
+
+		private void btn_shake_cycels_Click(object sender, RoutedEventArgs e)
+		{
+			shake_start(1);
 		}
 
 		private void btn_shake_time_Click(object sender, RoutedEventArgs e)
 		{
-			int spos, epos, cycles;
-			float freq;
-			if (!Int32.TryParse(tbox_spos.Text, out spos) || !Int32.TryParse(tbox_epos.Text, out epos)
-				|| !Single.TryParse(tbox_freq.Text, out freq) || !Int32.TryParse(tbox_cycles_time.Text, out cycles))
-			{
-				garvetor_information.statusString = "error shake, invalid position, frequency or cycles value.";
-				garvetor_information.statusMode = 2;
-				return;
-			}
-
-			shake_cfg_spos(spos);
-			shake_cfg_epos(epos);
-			shake_cfg_freq(freq);
-			shake_cmd(2, cycles);
+			shake_start(2);
 		}
 
 		private void btn_shake_stop_Click(object sender, RoutedEventArgs e)
