@@ -294,6 +294,8 @@ namespace GARVETOR
                 {
                     garvetor_information.statusString = "Failed to connect : " + garvetor_information.point.ToString();
                     garvetor_information.statusMode = 2;
+                    garvetor_information.client.Close();
+                    garvetor_information.client = null;
                 }
                 else
                 {
@@ -340,6 +342,7 @@ namespace GARVETOR
             com_ports.IsEnabled = true;
             com_baudrate.IsEnabled = true;
             com_mode.IsEnabled = true;
+            can_open.IsEnabled = true;
             lan_ip.IsEnabled = true;
             lan_port.IsEnabled = true;
 
@@ -503,6 +506,7 @@ namespace GARVETOR
             com_ports.IsEnabled = true;
             com_baudrate.IsEnabled = true;
             com_mode.IsEnabled = true;
+            can_open.IsEnabled = true;
 
             com_hs.IsEnabled = false;
 

@@ -630,7 +630,9 @@ namespace GARVETOR
             bool ret = false;
             if(cmd!=null){
 
-                cmdList.Add(cmd);
+                lock(cmdList){
+                    cmdList.Add(cmd);
+                }
                 ret = true;
             }
             return ret;
