@@ -35,16 +35,25 @@ namespace GARVETOR.Tests
         public void Received_bytes_are_parsed_by_the_serial_port_thread()
         {
             GarvetorInformation.initSerialPort();
-            foreach (byte b in Reply(1, 0x01, "GARV-3D-045-V1.1.015"))
+            PropertyInfo running = typeof(GarvetorInformation).GetProperty("isSerialPortThreadRunning", BindingFlags.Static | BindingFlags.NonPublic);
+            try
             {
-                GarvetorInformation.dataParse(b);
-            }
+                foreach (byte b in Reply(1, 0x01, "GARV-3D-045-V1.1.015"))
+                {
+                    GarvetorInformation.dataParse(b);
+                }
 
-            for (int i = 0; i < 200 && GarvetorInformation.getGarvetorInfo().devInfo == null; i++)
-            {
-                Thread.Sleep(10);
+                for (int i = 0; i < 200 && GarvetorInformation.getGarvetorInfo().devInfo == null; i++)
+                {
+                    Thread.Sleep(10);
+                }
+                Assert.Equal("GARV-3D-045-V1.1.015", GarvetorInformation.getGarvetorInfo().devInfo);
             }
-            Assert.Equal("GARV-3D-045-V1.1.015", GarvetorInformation.getGarvetorInfo().devInfo);
+            finally
+            {
+                // Mono's test host crashes when it unloads the tests while the thread still runs.
+                running.SetValue(null, false);
+            }
         }
 
         [Fact]
