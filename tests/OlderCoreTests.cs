@@ -35,25 +35,18 @@ namespace GARVETOR.Tests
         public void Received_bytes_are_parsed_by_the_serial_port_thread()
         {
             GarvetorInformation.initSerialPort();
-            PropertyInfo running = typeof(GarvetorInformation).GetProperty("isSerialPortThreadRunning", BindingFlags.Static | BindingFlags.NonPublic);
-            try
+            foreach (byte b in Reply(1, 0x01, "GARV-3D-045-V1.1.015"))
             {
-                foreach (byte b in Reply(1, 0x01, "GARV-3D-045-V1.1.015"))
-                {
-                    GarvetorInformation.dataParse(b);
-                }
+                GarvetorInformation.dataParse(b);
+            }
 
-                for (int i = 0; i < 200 && GarvetorInformation.getGarvetorInfo().devInfo == null; i++)
-                {
-                    Thread.Sleep(10);
-                }
-                Assert.Equal("GARV-3D-045-V1.1.015", GarvetorInformation.getGarvetorInfo().devInfo);
-            }
-            finally
+            for (int i = 0; i < 200 && GarvetorInformation.getGarvetorInfo().devInfo == null; i++)
             {
-                // Mono's test host crashes when it unloads the tests while the thread still runs.
-                running.SetValue(null, false);
+                Thread.Sleep(10);
             }
+            // Mono's test host crashes when it unloads the tests while the thread still runs.
+            typeof(GarvetorInformation).GetProperty("isSerialPortThreadRunning", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+            Assert.Equal("GARV-3D-045-V1.1.015", GarvetorInformation.getGarvetorInfo().devInfo);
         }
 
         [Fact]
